@@ -37,7 +37,7 @@ namespace SAP.Inventory.Business
         /// Read once per instance when it is constructed; the same costing method is used to value
         /// the source part before the transfer and the target part after it.
         /// </summary>
-        private int costingMethod = Convert.ToInt32(FieldConfiguration.ApplicationSettingsInfo.GetInfo(ApplicationSetting.CostingMethod).Value);
+        private int costingMethod = Convert.ToInt32(FASTER.Application.FieldConfiguration.ApplicationSettingsInfo.GetInfo(ApplicationSetting.CostingMethod).Value);
 
         public static readonly PropertyInfo<string> SapHanaPkProperty = RegisterProperty<string>(c => c.SapHanaPk);
         public string SapHanaPk
