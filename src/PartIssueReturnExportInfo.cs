@@ -115,8 +115,8 @@ namespace SAP.Inventory.Business
         }
 
         /// <summary>
-        /// The ref parameter is never assigned here, because the output value is written only to
-        /// the Criteria object. The caller's lastExecutionDateTime therefore comes back unchanged.
+        /// The fetch writes the new execution time to the Criteria object, and it is handed back
+        /// through the ref parameter.
         /// </summary>
         public static PartIssueReturnExportInfoList GetInfoList(int userTimeZoneID, ref DateTime lastExecutionDateTime)
         {
@@ -126,7 +126,9 @@ namespace SAP.Inventory.Business
             // The criteria object carries the time zone to the data portal. It is also where the
             // fetch writes the new execution time.
             var criteria = new Criteria(userTimeZoneID, lastExecutionDateTime);
-            return DataPortal.Fetch<PartIssueReturnExportInfoList>(criteria);
+            var list = DataPortal.Fetch<PartIssueReturnExportInfoList>(criteria);
+            lastExecutionDateTime = criteria.LastExecutionDateTime;
+            return list;
         }
 
         private void DataPortal_Fetch(Criteria criteria)
