@@ -118,46 +118,42 @@ namespace Csla.Rules
 namespace Csla.Rules.CommonRules
 {
     /// <summary>
-    /// Breaks when the property's value is below the limit.
+    /// Breaks when the property's value lies beyond the limit on the rule's side.
     /// </summary>
-    public class MinValue<T> : BusinessRule where T : IComparable
+    public abstract class LimitRule<T> : BusinessRule where T : IComparable
     {
-        private readonly T _min;
+        private readonly T _limit;
+        private readonly int _side;
         private readonly string _message;
 
-        public MinValue(IPropertyInfo primaryProperty, T min, string message)
+        protected LimitRule(IPropertyInfo primaryProperty, T limit, int side, string message)
             : base(primaryProperty)
         {
-            _min = min;
+            _limit = limit;
+            _side = side;
             _message = message;
         }
 
         protected override void Execute(IRuleContext context)
         {
-            if (((T)context.InputPropertyValues[PrimaryProperty]).CompareTo(_min) < 0)
+            if (Math.Sign(((T)context.InputPropertyValues[PrimaryProperty]).CompareTo(_limit)) == _side)
                 context.AddErrorResult(PrimaryProperty, _message);
         }
     }
 
-    /// <summary>
-    /// Breaks when the property's value is above the limit.
-    /// </summary>
-    public class MaxValue<T> : BusinessRule where T : IComparable
+    public class MinValue<T> : LimitRule<T> where T : IComparable
     {
-        private readonly T _max;
-        private readonly string _message;
-
-        public MaxValue(IPropertyInfo primaryProperty, T max, string message)
-            : base(primaryProperty)
+        public MinValue(IPropertyInfo primaryProperty, T min, string message)
+            : base(primaryProperty, min, -1, message)
         {
-            _max = max;
-            _message = message;
         }
+    }
 
-        protected override void Execute(IRuleContext context)
+    public class MaxValue<T> : LimitRule<T> where T : IComparable
+    {
+        public MaxValue(IPropertyInfo primaryProperty, T max, string message)
+            : base(primaryProperty, max, 1, message)
         {
-            if (((T)context.InputPropertyValues[PrimaryProperty]).CompareTo(_max) > 0)
-                context.AddErrorResult(PrimaryProperty, _message);
         }
     }
 }
