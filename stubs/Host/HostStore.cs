@@ -9,7 +9,6 @@ using FASTER.Application.FieldConfiguration;
 using FASTER.Application.TableLookup;
 using FASTER.Business.Inventory;
 using Transaction = FASTER.Business.Inventory.Transaction;
-using FASTER.BusinessInfo.Part;
 
 namespace FASTER.Application.Common
 {

@@ -258,14 +258,11 @@ namespace FASTER.Business.Parts
         {
             PartID = partID;
             NewUnitCost = newUnitCost;
-            PartPriceAdjustmentReasonID = partPriceAdjustmentReasonID;
         }
 
         public int PartID { get; }
 
         public decimal NewUnitCost { get; }
-
-        public int PartPriceAdjustmentReasonID { get; }
     }
 }
 
