@@ -104,9 +104,14 @@ namespace FASTER.Application.Common
         /// </summary>
         internal static void Move(int partID, InventoryTransactionType type, decimal quantity, int receiveLineItemID = 0)
         {
+            AddStock(partID, quantity);
+            AddTransaction(partID, type, quantity, receiveLineItemID);
+        }
+
+        internal static void AddStock(int partID, decimal quantity)
+        {
             Stock stock = GetStock(partID);
             Put(partID, stock with { QuantityOnHand = stock.QuantityOnHand + quantity });
-            AddTransaction(partID, type, quantity, receiveLineItemID);
         }
 
         internal static void AddTransaction(int partID, InventoryTransactionType type, decimal quantity, int receiveLineItemID)

@@ -318,8 +318,7 @@ namespace FASTER.Business.Vendor
         {
             ReceiveLineItem stored = HostStore.Find<ReceiveLineItem>(ReceiveLineItemID);
             base.DataPortal_DeleteSelf();
-            Stock stock = HostStore.GetStock(stored.PartID);
-            HostStore.Put(stored.PartID, stock with { QuantityOnHand = stock.QuantityOnHand - stored.ReceiveQty });
+            HostStore.AddStock(stored.PartID, -stored.ReceiveQty);
             foreach (Transaction transaction in HostStore.Rows<Transaction>().Where(t => t.ReceiveLineItemID == ReceiveLineItemID).ToList())
                 HostStore.Remove<Transaction>(transaction.TransactionID);
         }
