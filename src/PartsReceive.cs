@@ -418,7 +418,8 @@ namespace SAP.Inventory.Business
                 decimal amount = (receiveLineItems.Sum(r => (r.ReceiveQty * r.UnitPrice)) + _orderTotal) - _orderLineItemInfo.OrderLineItemTotal;
 
                 // Increment/Decrement Order Line Item Associated Purchase Order Account if any
-                Function.IncrementPurchaseOrderAccountAmount(_orderLineItemInfo.PurchaseOrderAccountID.Value, amount);
+                if (_orderLineItemInfo.PurchaseOrderAccountID.HasValue)
+                    Function.IncrementPurchaseOrderAccountAmount(_orderLineItemInfo.PurchaseOrderAccountID.Value, amount);
 
                 // An InvoiceID of 0 means the vendor has no invoice with this number yet, so a new
                 // invoice is created for this receipt's value. Otherwise the existing invoice

@@ -38,6 +38,10 @@ namespace SAP.Inventory.Tests
             Assert.Equal(7, HostStore.UnitCost(P1));
             Assert.Equal(InventoryTransactionType.PriceAdjust, (InventoryTransactionType)HostStore.Rows<Transaction>().Last().InventoryTransactionTypeID);
 
+            // Line 20 loses its purchase order account; its receipt still goes through.
+            Order order = Order.GetOrder(HostStore.Rows<OrderLineItem>().First().OrderID);
+            order.OrderLineItemList.Last().PurchaseOrderAccountID = null;
+            order.Save();
             Receipt("101", "20", 2, 7, "INV1").Save();
 
             Assert.Equal(42, Invoice("INV1").TotalAmount);
