@@ -235,12 +235,12 @@ namespace SAP.Inventory.Business
             catch (Exception ex)
             {
                 // Errors other than ValidationException are written to the integration log against
-                // this import type and then rethrown.
+                // this import type. Every error is rethrown, so the transaction rolls back.
                 if (!(ex is ValidationException))
                 {
                     Function.WriteIntegrationLog(ImportConfiguration.IntegrationID, IntegrationLogLevel.Log, IntegrationLogMessageType.Error, ex.Message, STLInventoryImportType.DrawDownsAndPO.ToString(), "");
-                    throw;
                 }
+                throw;
             }
         }
         #endregion

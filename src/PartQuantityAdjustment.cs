@@ -224,14 +224,14 @@ namespace SAP.Inventory.Business
             }
             catch (Exception ex)
             {
-                // Validation exceptions are swallowed here, so the insert returns without error.
-                // Any other exception is logged against the integration and rethrown so the
-                // transaction scope rolls back.
+                // Validation exceptions have already been handled by HandleValidationException, so
+                // only other exceptions are logged against the integration. Both are rethrown so
+                // the transaction scope rolls back.
                 if (!(ex is ValidationException))
                 {
                     Function.WriteIntegrationLog(this.IntegrationID, IntegrationLogLevel.Error, IntegrationLogMessageType.Error, ex.Message, STLInventoryImportType.PhysicalInventory.ToString(), "");
-                    throw;
                 }
+                throw;
             }
         }
 

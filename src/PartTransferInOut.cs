@@ -224,13 +224,13 @@ namespace SAP.Inventory.Business
             catch (Exception ex)
             {
                 // A ValidationException has already been logged or turned into ErrorMessages by
-                // HandleValidationException, so it is swallowed here and only other errors are
-                // logged and rethrown.
+                // HandleValidationException, so only other errors are logged here. Both are
+                // rethrown, so the transaction scope rolls back.
                 if (!(ex is ValidationException))
                 {
                     Function.WriteIntegrationLog(IntegrationID, IntegrationLogLevel.Error, IntegrationLogMessageType.Error, ex.Message, Convert.ToString(IXLATOInventoryImportType.PartTransfer), String.Empty);
-                    throw;
                 }
+                throw;
             }
 
 

@@ -358,14 +358,14 @@ namespace SAP.Inventory.Business
             {
                 // A ValidationException has already had its messages put in ErrorMessages by
                 // HandleValidationException, so it is not logged again. Any other exception is
-                // logged to the integration log and rethrown, which also rolls the transaction
-                // back.
+                // logged to the integration log. Both are rethrown, which also rolls the
+                // transaction back.
                 if (!(ex is ValidationException))
                 {
                     Function.WriteIntegrationLog(this.IntegrationID, IntegrationLogLevel.Error, IntegrationLogMessageType.Session,
                         ex.ToString(), STLInventoryImportType.PartReceive.ToString());
-                    throw;
                 }
+                throw;
             }
 
             // Every business failure ends here and is only recorded in _errorMessage. Throwing
