@@ -334,7 +334,9 @@ namespace SAP.Inventory.Business
 
                 }
             }
-            catch (ValidationException exception)
+            // The inner handler's exception, which wraps the original, has already reported pt's
+            // broken rules, so it passes on as it is.
+            catch (ValidationException exception) when (!(exception.InnerException is ValidationException))
             {
                 HandleValidationException(exception, pt);
             }
