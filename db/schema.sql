@@ -36,12 +36,6 @@ CREATE TABLE IF NOT EXISTS integration.IntegrationAccount (
     CreatedDate          DATETIME(6) NOT NULL
 );
 
--- The UTC time of each export's last run.
-CREATE TABLE IF NOT EXISTS integration.ExportRun (
-    ExportName            VARCHAR(50) NOT NULL PRIMARY KEY,
-    LastExecutionDateTime DATETIME(6) NOT NULL
-);
-
 DELIMITER //
 
 DROP PROCEDURE IF EXISTS faster.TLStoreroomDefaultGet //
@@ -66,30 +60,24 @@ BEGIN
     VALUES ('SapInventorySync', UTC_TIMESTAMP(6));
 END //
 
--- Returns one Records line per part issued or returned since the last run, its time shown in the
--- given time zone (UTC when the zone is unknown), and sets p_LastExecutionDateTime to this run's
--- time in that zone.
+-- Returns one Records line per part issued or returned since p_LastExecutionDateTime, the
+-- caller's last run, its time shown in the given time zone (UTC when the zone is unknown), and
+-- sets p_LastExecutionDateTime to this run's time. Both run times are in that zone.
 DROP PROCEDURE IF EXISTS integration.StockIssuedReturnedPartExport //
-CREATE PROCEDURE integration.StockIssuedReturnedPartExport(IN p_TimeZoneID INT, OUT p_LastExecutionDateTime DATETIME(6))
+CREATE PROCEDURE integration.StockIssuedReturnedPartExport(IN p_TimeZoneID INT, INOUT p_LastExecutionDateTime DATETIME(6))
 BEGIN
     DECLARE v_Now DATETIME(6) DEFAULT UTC_TIMESTAMP(6);
-    DECLARE v_Last DATETIME(6) DEFAULT NULL;
     DECLARE v_Offset VARCHAR(6) DEFAULT '+00:00';
 
-    SELECT LastExecutionDateTime INTO v_Last FROM integration.ExportRun
-    WHERE ExportName = 'StockIssuedReturnedPartExport';
     SELECT COALESCE(MAX(UtcOffset), '+00:00') INTO v_Offset FROM faster.TimeZone
     WHERE TimeZoneID = p_TimeZoneID;
 
     SELECT CONCAT_WS('|', IF(IsReturn = 1, 'RETURN', 'ISSUE'), PartNumber, Storeroom, Quantity,
                      DATE_FORMAT(CONVERT_TZ(TransactionDate, '+00:00', v_Offset), '%Y-%m-%d %H:%i:%s')) AS Records
     FROM faster.PartIssueReturn
-    WHERE (v_Last IS NULL OR TransactionDate > v_Last) AND TransactionDate <= v_Now
+    WHERE (p_LastExecutionDateTime IS NULL OR TransactionDate > CONVERT_TZ(p_LastExecutionDateTime, v_Offset, '+00:00'))
+      AND TransactionDate <= v_Now
     ORDER BY TransactionDate, PartIssueReturnID;
-
-    INSERT INTO integration.ExportRun (ExportName, LastExecutionDateTime)
-    VALUES ('StockIssuedReturnedPartExport', v_Now)
-    ON DUPLICATE KEY UPDATE LastExecutionDateTime = v_Now;
 
     SET p_LastExecutionDateTime = CONVERT_TZ(v_Now, '+00:00', v_Offset);
 END //

@@ -123,8 +123,8 @@ namespace SAP.Inventory.Business
             if (!CanGetObject())
                 throw new System.Security.SecurityException(string.Format(ExceptionResources.ObjectViewNotAllowed, "StockIssuedReturnedPartExportInfoList"));
 
-            // The criteria object carries the time zone to the data portal. It is also where the
-            // fetch writes the new execution time.
+            // The criteria object carries the time zone and the last execution time to the data
+            // portal. It is also where the fetch writes the new execution time.
             var criteria = new Criteria(userTimeZoneID, lastExecutionDateTime);
             var list = DataPortal.Fetch<PartIssueReturnExportInfoList>(criteria);
             lastExecutionDateTime = criteria.LastExecutionDateTime;
@@ -143,10 +143,11 @@ namespace SAP.Inventory.Business
                 using (var cmd = ctx.CreateCommand(CommandType.StoredProcedure, "integration.StockIssuedReturnedPartExport"))
                 {
                     cmd.Parameters.Add(ctx.CreateParameter("@p_TimeZoneID", criteria.UserTimeZoneID));
-                    // The procedure's input value is not sent here, because only the time zone is
-                    // passed in. The procedure supplies the execution timestamp through this
-                    // output parameter.
+                    // The procedure takes the last execution time held in the criteria and supplies
+                    // the new execution timestamp through the same parameter.
                     cmd.Parameters.Add(ctx.CreateOutParameter("@p_LastExecutionDateTime", DbType.DateTime));
+                    cmd.Parameters["@p_LastExecutionDateTime"].Direction = ParameterDirection.InputOutput;
+                    cmd.Parameters["@p_LastExecutionDateTime"].Value = criteria.LastExecutionDateTime;
 
                     using (var dr = new SafeDataReader(cmd.ExecuteReader(true)))
                     {

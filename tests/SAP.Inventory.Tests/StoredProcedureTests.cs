@@ -72,7 +72,6 @@ namespace SAP.Inventory.Tests
         public void ExportReturnsTheRecordsSinceTheLastRunInTheTimeZoneAndTheRunTime()
         {
             Sql("DELETE FROM faster.PartIssueReturn");
-            Sql("DELETE FROM integration.ExportRun");
             Sql("REPLACE INTO faster.TimeZone (TimeZoneID, UtcOffset) VALUES (5, '+02:00')");
             AddIssue("P1", 2, false, "'2026-12-01 10:00:00'");
             AddIssue("P2", 1.5m, true, "'2026-12-01 23:30:00'");
@@ -90,6 +89,14 @@ namespace SAP.Inventory.Tests
 
             Assert.StartsWith("ISSUE|P3|MAIN|4.000|", Assert.Single(records));
             Assert.True(lastExecution > firstRun);
+
+            // A time the caller keeps limits the export too: 20:00 at +02:00 comes after P1.
+            lastExecution = new DateTime(2026, 12, 1, 20, 0, 0);
+            records = PartIssueReturnExportInfoList.GetInfoList(5, ref lastExecution).Select(info => info.Records).ToList();
+
+            Assert.Equal(2, records.Count);
+            Assert.Equal("RETURN|P2|MAIN|1.500|2026-12-02 01:30:00", records[0]);
+            Assert.StartsWith("ISSUE|P3|MAIN|4.000|", records[1]);
         }
     }
 }
