@@ -252,7 +252,7 @@ namespace SAP.Inventory.Business
                 int _costingOptionID = 0;
                 // A costing value that does not parse leaves the costing option at 0.
                 int.TryParse(_costingInfo.Value, out _costingOptionID);
-                availableQuantity = FASTER.BusinessInfo.Part.TransactionInfoList.GetAvailableQty(itemID, (int)_costingOptionID);
+                availableQuantity = FASTER.BusinessInfo.Part.TransactionInfoList.GetAvailableQty(itemID, _costingOptionID);
             }
             return availableQuantity;
         }
