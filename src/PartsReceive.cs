@@ -298,8 +298,7 @@ namespace SAP.Inventory.Business
                                         if (_orderLineItemInfo.OrderLineItemID > 0)
                                         {
                                             // Get Order
-                                            int orderID = _orderLineItemInfo.OrderID;
-                                            _order = Order.GetOrder(orderID);
+                                            _order = Order.GetOrder(_orderLineItemInfo.OrderID);
 
                                             // Get Invoice
                                             _invoiceInfo = InvoiceInfo.GetInvoice(this.InvoiceNumber, _vendor.VendorID);
@@ -453,7 +452,7 @@ namespace SAP.Inventory.Business
         {
             // This selects the receive line items of this order line that were booked on the given
             // invoice. A reversal applies only when exactly one such item exists.
-            var receiveLineItems = ReceiveLineItemInfoList.GetInfoList(Convert.ToInt32(orderLineItemID)).Where(r => r.InvoiceID == invoiceID).Select(n => new { n.ReceiveLineItemID });
+            var receiveLineItems = ReceiveLineItemInfoList.GetInfoList(orderLineItemID).Where(r => r.InvoiceID == invoiceID).Select(n => new { n.ReceiveLineItemID });
 
             if (!receiveLineItems.Any())
             {
@@ -594,8 +593,7 @@ namespace SAP.Inventory.Business
                 // without an account still receives the item.
                 if (purchaseOrderAccountID != 0)
                 {
-                    int invoiceID = _invoice.InvoiceID;
-                    _order.OrderLineItemList.AddReceiveLineItem(_orderLineItemInfo.OrderLineItemID, invoiceID, string.Empty, this.ReceiveQty, this.ReceiveUnitCost, 0, 0, 0, 0, this.ReceiveDate, false, 0, purchaseOrderAccountID, 0);
+                    _order.OrderLineItemList.AddReceiveLineItem(_orderLineItemInfo.OrderLineItemID, _invoice.InvoiceID, string.Empty, this.ReceiveQty, this.ReceiveUnitCost, 0, 0, 0, 0, this.ReceiveDate, false, 0, purchaseOrderAccountID, 0);
 
                     //Other Charges
                     decimal otherCharge = 0;
@@ -655,19 +653,19 @@ namespace SAP.Inventory.Business
         /// </summary>
         private void DeleteReceiveLineItem()
         {
-            int tranactionID = 0;
+            int transactionID = 0;
             CostingMethodType costingMethod = (CostingMethodType)Convert.ToInt32(ApplicationSettingsInfo.GetInfo(ApplicationSetting.CostingMethod).Value);
 
             try
             {
                 // The out value is the inventory transaction of this receipt. It is stored on the
                 // item with the preceding transaction so the delete can unwind it.
-                if (!ReceiveLineItem.HasMovementOccurred(_receiveLineItem.PartID, _receiveLineItem.ReceiveLineItemID, costingMethod, out tranactionID))
+                if (!ReceiveLineItem.HasMovementOccurred(_receiveLineItem.PartID, _receiveLineItem.ReceiveLineItemID, costingMethod, out transactionID))
                 {
-                    Transaction transaction = Transaction.GetPreviousTransaction(_receiveLineItem.PartID, tranactionID);
+                    Transaction transaction = Transaction.GetPreviousTransaction(_receiveLineItem.PartID, transactionID);
                     if (transaction.InventoryTransactionTypeID != (int)InventoryTransactionType.PriceAdjust)
                     {
-                        _receiveLineItem.TransactionID = tranactionID;
+                        _receiveLineItem.TransactionID = transactionID;
                         _receiveLineItem.PreviousTransactionID = transaction.TransactionID;
                         _receiveLineItem.Delete();
                         _receiveLineItem.Save();
