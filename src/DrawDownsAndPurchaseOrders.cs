@@ -10,6 +10,7 @@ using FASTER.BusinessInfo.Part;
 using FASTER.Business.Part;
 using FASTER.Business.Vendor;
 using SAP.Inventory.Application;
+using SAP.Inventory.Application.Enumeration;
 
 namespace SAP.Inventory.Business
 {
@@ -335,9 +336,9 @@ namespace SAP.Inventory.Business
                 {
                     _vendor = Vendor.Get(VendorCode);
 
-                    // Reversal needs an existing vendor with status 1 that has the Inventory
-                    // category. Unlike the import, it never creates a vendor.
-                    if (_vendor.VendorID > 0 && _vendor.VendorStatusID == 1)
+                    // Reversal needs an existing active vendor that has the Inventory category.
+                    // Unlike the import, it never creates a vendor.
+                    if (_vendor.VendorID > 0 && _vendor.VendorStatusID == (int)VendorStatus.Active)
                     {
                         if (_vendor.CategoryList.Any(vendorCategory => vendorCategory.VendorCategoryDesc.Equals(IntegrationStringResources.Inventory, StringComparison.OrdinalIgnoreCase)))
                         {
@@ -450,13 +451,13 @@ namespace SAP.Inventory.Business
             bool newPurchaseOrder = false;
             _vendor = Vendor.Get(VendorCode);
 
-            // An unknown vendor code creates a new vendor. A known vendor must have status 1 and
+            // An unknown vendor code creates a new vendor. A known vendor must be active and have
             // the Inventory category, or the row rolls back.
             if (_vendor.VendorID == 0)
             {
                 _vendor = Function.AddVendor(VendorCode, VendorName, ImportConfiguration.VendorCountry, ImportConfiguration.VendorState);
             }
-            else if (_vendor.VendorStatusID == 1)
+            else if (_vendor.VendorStatusID == (int)VendorStatus.Active)
             {
                 if (_vendor.CategoryList.Any(vendorCategory => vendorCategory.VendorCategoryDesc.Equals(IntegrationStringResources.Inventory, StringComparison.OrdinalIgnoreCase)))
                 {
