@@ -22,9 +22,9 @@ namespace SAP.Inventory.Business
             // InputProperties[0] is the quantity and [1] is the record key. The constructor's list
             // order must stay in step with these indexes.
             decimal quantityProperty = Convert.ToDecimal(context.InputPropertyValues[InputProperties[0]]);
-            string materialProperty = Convert.ToString(context.InputPropertyValues[InputProperties[1]]);
+            string hanaPkId = Convert.ToString(context.InputPropertyValues[InputProperties[1]]);
 
-            string result = IsRecordValid(quantityProperty, materialProperty);
+            string result = IsRecordValid(quantityProperty, hanaPkId);
             if (!string.IsNullOrWhiteSpace(result))
             {
                 context.AddErrorResult(InputProperties[0], result);
